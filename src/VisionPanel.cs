@@ -7,6 +7,7 @@ using OpenCVForUnity;
 using UnityEngine.SceneManagement;
 #endif
 
+public delegate void ProcessNewFrame(Mat frame);
 
 [RequireComponent (typeof(FpsMonitor))]
 public class VisionPanel : MonoBehaviour

@@ -18,6 +18,8 @@ namespace UnityEngine
         private static string pendingScene;
         private static bool loading;
 
+        internal static bool Loading { get { return loading; } }
+
         public static int FrameCount { get; private set; }
 
         public static string SceneName { get; private set; }
@@ -180,6 +182,7 @@ namespace UnityEngine
             {
                 if (!objects.Remove(go))
                     return;
+                go.destroyed = true;
                 foreach (Transform child in go.transform.children.ToArray())
                     DestroyNow(child.gameObject);
                 foreach (Component c in go.components.ToArray())
@@ -187,6 +190,7 @@ namespace UnityEngine
                     Disable(c);
                     if (c is Behaviour b && b.awoken)
                         Send(b, "OnDestroy");
+                    c.destroyed = true;
                 }
                 if (go.transform.parent != null)
                     go.transform.parent.children.Remove(go.transform);
@@ -196,6 +200,7 @@ namespace UnityEngine
                 Disable(c);
                 if (c is Behaviour b && b.awoken)
                     Send(b, "OnDestroy");
+                c.destroyed = true;
             }
         }
 

@@ -10,6 +10,30 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+        internal bool destroyed;
+
+        /// <summary>A destroyed object compares equal to null, as in the engine.</summary>
+        public static bool operator ==(Object x, Object y)
+        {
+            bool xNull = (object)x == null || x.destroyed;
+            bool yNull = (object)y == null || y.destroyed;
+            return xNull || yNull ? xNull && yNull : ReferenceEquals(x, y);
+        }
+
+        public static bool operator !=(Object x, Object y)
+        {
+            return !(x == y);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Object o && this == o;
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
 
         public static void Destroy(Object obj)
         {

@@ -53,7 +53,7 @@ namespace UnityEngine.UI
             get { return current; }
             set
             {
-                if (value != current)
+                if (value != current && !Engine.Loading)
                     Console.WriteLine(gameObject.name + ": " + value);
                 current = value;
             }
