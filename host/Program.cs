@@ -40,6 +40,13 @@ public static class Program
         int waitFrames = 0;
         for (int frame = 1; ; frame++)
         {
+            Engine.Step();
+            if (realTime)
+            {
+                int ahead = (int)(frame * Engine.FrameTime * 1000) - (int)clock.ElapsedMilliseconds;
+                if (ahead > 0)
+                    Thread.Sleep(ahead);
+            }
             if (waitFrames > 0)
             {
                 waitFrames--;
@@ -63,13 +70,6 @@ public static class Program
                     if (waitFrames < 0)
                         break;
                 }
-            }
-            Engine.Step();
-            if (realTime)
-            {
-                int ahead = (int)(frame * Engine.FrameTime * 1000) - (int)clock.ElapsedMilliseconds;
-                if (ahead > 0)
-                    Thread.Sleep(ahead);
             }
         }
         Engine.Quit();
@@ -151,29 +151,37 @@ public static class Program
         return null;
     }
 
-    /// <summary>Prints every shown object with its text, state or value: the screen.</summary>
+    /// <summary>Prints every shown object with its text, state or value, children indented: the screen.</summary>
     private static void Look()
     {
         Console.WriteLine("--- " + Engine.SceneName);
         foreach (GameObject go in Engine.Objects)
         {
-            if (!go.activeInHierarchy)
-                continue;
-            string line = go.name;
-            if (go.GetComponent<Button>() != null)
-                line += go.GetComponent<Button>().interactable ? " [button]" : " [button, disabled]";
-            if (go.GetComponent<Toggle>() != null)
-                line += (go.GetComponent<Toggle>().isOn ? " [on" : " [off") + (go.GetComponent<Toggle>().interactable ? "]" : ", disabled]");
-            if (go.GetComponent<Slider>() != null)
-                line += " = " + go.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
-            if (go.GetComponent<InputField>() != null)
-                line += " [field] \"" + go.GetComponent<InputField>().text + "\"";
-            if (go.GetComponent<Text>() != null)
-                line += " \"" + go.GetComponent<Text>().text + "\"";
-            if (go.GetComponent<Image>() != null)
-                line += " " + go.GetComponent<Image>().color;
-            Console.WriteLine(line);
+            if (go.transform.parent == null)
+                Look(go, "");
         }
         Console.WriteLine("---");
+    }
+
+    private static void Look(GameObject go, string indent)
+    {
+        if (!go.activeInHierarchy)
+            return;
+        string line = indent + go.name;
+        if (go.GetComponent<Button>() != null)
+            line += go.GetComponent<Button>().interactable ? " [button]" : " [button, disabled]";
+        if (go.GetComponent<Toggle>() != null)
+            line += (go.GetComponent<Toggle>().isOn ? " [on" : " [off") + (go.GetComponent<Toggle>().interactable ? "]" : ", disabled]");
+        if (go.GetComponent<Slider>() != null)
+            line += " = " + go.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
+        if (go.GetComponent<InputField>() != null)
+            line += " [field] \"" + go.GetComponent<InputField>().text + "\"";
+        if (go.GetComponent<Text>() != null)
+            line += " \"" + go.GetComponent<Text>().text + "\"";
+        if (go.GetComponent<Image>() != null)
+            line += " " + go.GetComponent<Image>().color;
+        Console.WriteLine(line);
+        for (int i = 0; i < go.transform.childCount; i++)
+            Look(go.transform.GetChild(i).gameObject, indent + "  ");
     }
 }

@@ -187,6 +187,13 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
         public Vector3 eulerAngles;
 
+        public int childCount { get { return children.Count; } }
+
+        public Transform GetChild(int index)
+        {
+            return children[index];
+        }
+
         public Transform parent
         {
             get { return parentRef; }
