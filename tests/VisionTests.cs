@@ -74,12 +74,21 @@ public class VisionTests
         App.Settings(AppSettings.BluetoothType, "bluetooth");
         string face = App.Camera(App.FaceView(40, 80), Path.Combine(App.Folder(), "face.png"));
         string output = App.Run("MobBobMain", App.ConnectClassic, "click PrevPage", "click PrevPage", "wait 0.1", "camera " + face,
-            "hear go forward", "hear hello", "hear I like robots", "wait 20");
+            "hear go forward", "hear hello", "hear I like robots", "wait 12");
         Assert.Matches("says: (Okay\\. I'm going forward\\.|Alright\\. Forward it is\\.|Okay\\. Let's go forward\\.)", output);
         Assert.Contains("robot: <FW,1>", output);
         Assert.Matches("robot: <BN,2>\nsays: (Hi there\\.|Howdy\\.|Greetings\\.|Ga Day, mate\\.)", output);
         Assert.Contains("says: I like robots", output);
-        Assert.DoesNotContain("says: No speech input", output);
         Assert.Equal(4, App.Count(output, "VoiceStatus: Listening"));
+    }
+
+    [VisionFact]
+    public void VoicePageDropsNoSpeechInputAndAnswersANod()
+    {
+        App.Settings(AppSettings.BluetoothType, "bluetooth");
+        string nod = App.Moving(new[] { 40, 40, 40, 40 }, new[] { 60, 80, 100, 80 });
+        string output = App.Run("MobBobMain", App.ConnectClassic, "click PrevPage", "click PrevPage", "wait 0.1", "camera " + nod, "wait 8");
+        Assert.DoesNotContain("says: No speech input", output);
+        Assert.Matches("robot: <BN,2>\nsays: (Yes\\. yes!|One hunder percent yes!|Yes sir ree!|Roger, roger\\.)", output);
     }
 }
