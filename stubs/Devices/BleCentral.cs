@@ -154,13 +154,5 @@ public static class BleCentral
                 notificationAction(board.Characteristic, Encoding.ASCII.GetBytes(line + "\r\n"));
             }
         }
-
-        private void OnDestroy()
-        {
-            if (receiver == this)
-            {
-                receiver = null;
-            }
-        }
     }
 }
