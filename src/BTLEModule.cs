@@ -170,7 +170,9 @@ public class BTLEModule : Bluetooth
         }
     }
 
-    /// <summary>Closes the link, or stops an attempt without calling its callbacks.</summary>
+    /// <summary>
+    /// Closes the link, or stops an attempt without calling its callbacks.
+    /// </summary>
     public override void Disconnect()
     {
         if (connecting)

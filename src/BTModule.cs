@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -10,9 +9,6 @@ public class BTModule : Bluetooth
 {
     private BluetoothModule module;
     private string deviceName = string.Empty;
-
-    // Bumped by every Connect and Disconnect, so only the current attempt's callbacks run.
-    private int attempt;
 
     private BluetoothModule GetModule()
     {
@@ -32,63 +28,17 @@ public class BTModule : Bluetooth
         get { return GetModule().isConnected(); }
     }
 
-    /// <summary>Connects to the name given to SetDeviceName; timeout 0 keeps BluetoothModule's 60 s.</summary>
+    /// <summary>
+    /// Connects to the name given to SetDeviceName; the timeout is unused, BluetoothModule's own 60 s
+    /// limit applies.
+    /// </summary>
     public override void Connect(Action completeCallback, Action<string> errorCallback, float timeout)
     {
-        int current = ++attempt;
-        GetModule().Connect(deviceName,
-            () =>
-            {
-                if (current == attempt)
-                {
-                    attempt++;
-                    if (completeCallback != null)
-                    {
-                        completeCallback();
-                    }
-                }
-            },
-            message =>
-            {
-                if (current == attempt)
-                {
-                    attempt++;
-                    if (errorCallback != null)
-                    {
-                        errorCallback(message);
-                    }
-                }
-            });
-
-        if (timeout > 0f)
-        {
-            GetModule().StartCoroutine(ConnectTimeout(current, timeout, errorCallback));
-        }
-    }
-
-    private IEnumerator ConnectTimeout(int current, float timeout, Action<string> errorCallback)
-    {
-        float startTime = Time.time;
-        while (Time.time - startTime <= timeout)
-        {
-            yield return null;
-        }
-
-        if (current == attempt)
-        {
-            // Closing ends the module's attempt, so a later Connect isn't ignored.
-            attempt++;
-            GetModule().Disconnect();
-            if (errorCallback != null)
-            {
-                errorCallback("Connection timeout!");
-            }
-        }
+        GetModule().Connect(deviceName, completeCallback, errorCallback);
     }
 
     public override void Disconnect()
     {
-        attempt++;
         GetModule().Disconnect();
     }
 
@@ -107,7 +57,9 @@ public class BTModule : Bluetooth
         return GetModule().GetSelectedDeviceName();
     }
 
-    /// <summary>Opens the phone's device list; the pick shows up in GetPickedDeviceName.</summary>
+    /// <summary>
+    /// Opens the phone's device list; the pick shows up in GetPickedDeviceName.
+    /// </summary>
     public void ShowDevices()
     {
         GetModule().ShowDeviceNames();

@@ -10,7 +10,9 @@ public abstract class Bluetooth
     private static BTModule btModule;
     private static BTLEModule btleModule;
 
-    /// <summary>Raised for every non-empty line received from the robot.</summary>
+    /// <summary>
+    /// Raised for every non-empty line received from the robot.
+    /// </summary>
     public event Action<string> LineReceivedEvent;
 
     /// <summary>
@@ -38,15 +40,20 @@ public abstract class Bluetooth
     public abstract bool IsConnected { get; }
 
     /// <summary>
-    /// Exactly one of the callbacks is called, unless Disconnect is called first. A timeout of 0
-    /// leaves only the link's own limit.
+    /// Exactly one of the callbacks is called, unless the BLE link's Disconnect is called first. The
+    /// BLE link gives up after the timeout (60 s for 0); the classic link keeps its own 60 s limit.
     /// </summary>
     public abstract void Connect(Action completeCallback, Action<string> errorCallback, float timeout);
 
-    /// <summary>Closes the link, or gives up a connection attempt without calling its callbacks.</summary>
+    /// <summary>
+    /// Closes the link, or gives up a connection attempt: the BLE link calls neither callback, the
+    /// classic link reports it as an error.
+    /// </summary>
     public abstract void Disconnect();
 
-    /// <summary>Dropped when not connected.</summary>
+    /// <summary>
+    /// Dropped when not connected.
+    /// </summary>
     public abstract void SendText(string text);
 
     protected void RaiseLineReceived(string line)

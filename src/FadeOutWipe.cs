@@ -28,14 +28,15 @@ public class FadeOutWipe : MonoBehaviour {
 			// way.
 			currFadeAlpha += Time.deltaTime * fadeOutRate;
 			if (currFadeAlpha > 1f) {
-				if (fadeCompleteCallback != null) {
-					// The callback is cleared after it runs, so it fires only once; a callback
-					// that starts a new fade sets its own callback afterward.
-					fadeCompleteCallback();
-					fadeCompleteCallback = null;
-				}
+				// The fade is ended before its callback runs, so the callback fires only once and
+				// can start a new fade.
+				System.Action callback = fadeCompleteCallback;
+				fadeCompleteCallback = null;
 				currFadeState = FadeState.Inactive;
 				FadeImage.gameObject.SetActive(false);
+				if (callback != null) {
+					callback();
+				}
 			} else {
 				Color fadeColor = new Color(FadeImage.color.r, FadeImage.color.g, FadeImage.color.b, currFadeAlpha);
 				FadeImage.color = fadeColor;
@@ -43,12 +44,13 @@ public class FadeOutWipe : MonoBehaviour {
 		} else if (currFadeState == FadeState.FadeIn) {
 			currFadeAlpha -= Time.deltaTime * fadeOutRate;
 			if (currFadeAlpha < 0f) {
-				if (fadeCompleteCallback != null) {
-					fadeCompleteCallback();
-					fadeCompleteCallback = null;
-				}
+				System.Action callback = fadeCompleteCallback;
+				fadeCompleteCallback = null;
 				currFadeState = FadeState.Inactive;
 				FadeImage.gameObject.SetActive(false);
+				if (callback != null) {
+					callback();
+				}
 			} else {
 				Color fadeColor = new Color(FadeImage.color.r, FadeImage.color.g, FadeImage.color.b, currFadeAlpha);
 				FadeImage.color = fadeColor;

@@ -49,6 +49,7 @@ public class MobBob
     private static MobBob instance;
 
     private Bluetooth link;
+    private bool commandInProgress;
 
     public static MobBob GetInstance()
     {
@@ -64,8 +65,13 @@ public class MobBob
         get { return link != null && link.IsConnected; }
     }
 
-    /// <summary>True from a command sent until the robot's next answer line.</summary>
-    public bool CommandInProgress { get; private set; }
+    /// <summary>
+    /// True from a command sent until the robot's next answer line.
+    /// </summary>
+    public bool CommandInProgress
+    {
+        get { return commandInProgress; }
+    }
 
     /// <summary>
     /// Connects over the link chosen by AppSettings.BluetoothType. Timeout in seconds; 0 leaves
@@ -80,7 +86,7 @@ public class MobBob
         link = Bluetooth.GetInstance();
         link.LineReceivedEvent += HandleLineReceived;
 
-        CommandInProgress = false;
+        commandInProgress = false;
         link.Connect(completeCallback, errorCallback, timeout);
     }
 
@@ -90,7 +96,7 @@ public class MobBob
         {
             link.Disconnect();
         }
-        CommandInProgress = false;
+        commandInProgress = false;
 
         if (completeCallback != null)
         {
@@ -100,7 +106,7 @@ public class MobBob
 
     private void HandleLineReceived(string line)
     {
-        CommandInProgress = false;
+        commandInProgress = false;
     }
 
     private void SendCommand(string code, int count)
@@ -108,7 +114,7 @@ public class MobBob
         if (IsConnected)
         {
             link.SendText("<" + code + "," + count + ">");
-            CommandInProgress = true;
+            commandInProgress = true;
         }
     }
 
@@ -117,23 +123,82 @@ public class MobBob
         if (IsConnected)
         {
             link.SendText("<" + STOP + ">");
-            CommandInProgress = true;
+            commandInProgress = true;
         }
     }
 
-    public void Forward(int count) { SendCommand(FORWARD, count); }
-    public void Backward(int count) { SendCommand(BACKWARD, count); }
-    public void Left(int count) { SendCommand(LEFT, count); }
-    public void Right(int count) { SendCommand(RIGHT, count); }
-    public void Shake(int count) { SendCommand(SHAKE, count); }
-    public void Bounce(int count) { SendCommand(BOUNCE, count); }
-    public void Wobble(int count) { SendCommand(WOBBLE, count); }
-    public void WobbleLeft(int count) { SendCommand(WOBBLE_LEFT, count); }
-    public void WobbleRight(int count) { SendCommand(WOBBLE_RIGHT, count); }
-    public void TapFeet(int count) { SendCommand(TAP_FEET, count); }
-    public void TapFootLeft(int count) { SendCommand(TAP_FOOT_LEFT, count); }
-    public void TapFootRight(int count) { SendCommand(TAP_FOOT_RIGHT, count); }
-    public void ShakeLegs(int count) { SendCommand(SHAKE_LEGS, count); }
-    public void ShakeLeftLeg(int count) { SendCommand(SHAKE_LEFT_LEG, count); }
-    public void ShakeRightLeg(int count) { SendCommand(SHAKE_RIGHT_LEG, count); }
+    public void Forward(int count)
+    {
+        SendCommand(FORWARD, count);
+    }
+
+    public void Backward(int count)
+    {
+        SendCommand(BACKWARD, count);
+    }
+
+    public void Left(int count)
+    {
+        SendCommand(LEFT, count);
+    }
+
+    public void Right(int count)
+    {
+        SendCommand(RIGHT, count);
+    }
+
+    public void Shake(int count)
+    {
+        SendCommand(SHAKE, count);
+    }
+
+    public void Bounce(int count)
+    {
+        SendCommand(BOUNCE, count);
+    }
+
+    public void Wobble(int count)
+    {
+        SendCommand(WOBBLE, count);
+    }
+
+    public void WobbleLeft(int count)
+    {
+        SendCommand(WOBBLE_LEFT, count);
+    }
+
+    public void WobbleRight(int count)
+    {
+        SendCommand(WOBBLE_RIGHT, count);
+    }
+
+    public void TapFeet(int count)
+    {
+        SendCommand(TAP_FEET, count);
+    }
+
+    public void TapFootLeft(int count)
+    {
+        SendCommand(TAP_FOOT_LEFT, count);
+    }
+
+    public void TapFootRight(int count)
+    {
+        SendCommand(TAP_FOOT_RIGHT, count);
+    }
+
+    public void ShakeLegs(int count)
+    {
+        SendCommand(SHAKE_LEGS, count);
+    }
+
+    public void ShakeLeftLeg(int count)
+    {
+        SendCommand(SHAKE_LEFT_LEG, count);
+    }
+
+    public void ShakeRightLeg(int count)
+    {
+        SendCommand(SHAKE_RIGHT_LEG, count);
+    }
 }

@@ -4,10 +4,11 @@ using Xunit;
 public class ConnectTests
 {
     [Fact]
-    public void BleConnectsToTheBlunoAndFadesToTheFace()
+    public void BleConnectsToTheBlunoFadesToTheFaceAndPassesOnTheRobotsAnswers()
     {
         App.Settings(AppSettings.BluetoothType, "btle");
-        string output = App.Run("MobBobMain", "wait 0.1", "click ConnectBluno", "wait 0.1", "look", "wait 3", "look");
+        string output = App.Run("MobBobMain", "wait 0.1", "click ConnectBluno", "wait 0.1", "look", "wait 3", "look",
+            "click Forward", "click Backward", "wait 2.1", "click Left", "wait 0.1");
         Assert.Contains("BlunoStatus: Connecting to Bluno...", output);
         Assert.Contains("ConnectBluno [button, disabled]", output);
         Assert.Contains("BlunoStatus: Connected to MobBob.", output);
@@ -15,6 +16,10 @@ public class ConnectTests
         Assert.Contains("ShowMenu [button]", face);
         Assert.DoesNotContain("ConnectPanelBluno", face);
         Assert.Equal("bluno", PlayerPrefs.GetString(AppSettings.BTLEDevice));
+        // A press while the robot is busy is ignored, one after its answer is taken.
+        Assert.Contains("robot: <FW,2>", output);
+        Assert.DoesNotContain("<BW", output);
+        Assert.Contains("robot: <LT,2>", output);
     }
 
     [Fact]
@@ -41,6 +46,9 @@ public class ConnectTests
         Assert.Contains("BluetoothStatus: Connected to MobBob.", output);
         Assert.Contains("ShowMenu [button]", output);
 
+        // A new start of the app: the devices as they first are, the settings kept.
+        MobBob.GetInstance().Disconnect();
+        SimulatedRobot.Reset();
         output = App.Run("MobBobMain", "wait 0.1", "look");
         Assert.Contains("DeviceName \"MobBob\"", output);
     }

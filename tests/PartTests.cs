@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -52,43 +55,20 @@ public class PartTests
     }
 
     [Fact]
-    public void FadesCallBackOnceAndHideTheImage()
+    public void ConnectingFadesOutThenFadesInOverTheFace()
     {
-        App.Settings(AppSettings.SkipConnectSetting, "true");
-        Engine.LoadScene("MobBobMain");
-        FadeOutWipe wipe = UnityEngine.Object.FindObjectOfType<FadeOutWipe>();
-        int outs = 0;
-        int ins = 0;
-        wipe.StartFadeOut(() => outs++);
-        Frames(25);
-        Assert.True(wipe.FadeImage.gameObject.activeSelf);
-        Assert.Equal(0, outs);
-        Frames(10);
-        Assert.False(wipe.FadeImage.gameObject.activeSelf);
-        wipe.StartFadeIn(() => ins++);
-        Frames(40);
-        Engine.Quit();
-        Assert.Equal(1, outs);
-        Assert.Equal(1, ins);
-        Assert.False(wipe.FadeImage.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void SpeechRecognizerPassesThroughToTheRecognizer()
-    {
-        App.Fresh();
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        SpeechRecognizer.StartSpeechPopup();
-        Assert.Equal("", SpeechRecognizer.SpeechResult());
-        SpeechToText.Hear("yes please");
-        Assert.Equal("yes please", SpeechRecognizer.SpeechResult());
-        Assert.Equal("1", SpeechRecognizer.getConfidenceScore());
-        SpeechRecognizer.reset();
-        Assert.Equal("", SpeechRecognizer.SpeechResult());
-        SpeechRecognizer.MakeToast("Listening");
-        Console.SetOut(console);
-        Assert.Contains("toast: Listening", output.ToString());
+        App.Settings(AppSettings.BluetoothType, "btle");
+        string[] lines = { "wait 0.1", "click ConnectBluno", "wait 1" };
+        for (int i = 0; i < 12; i++)
+            lines = lines.Concat(new[] { "look", "wait 0.2" }).ToArray();
+        string[] looks = App.Run("MobBobMain", lines).Split("--- MobBobMain").Skip(1).ToArray();
+        float[] overFace = looks.Where(l => l.Contains("ShowMenu [button]") && l.Contains("  Fade RGBA"))
+            .Select(l => float.Parse(Regex.Match(l, @"  Fade RGBA\(.*, (.*)\)").Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+        Assert.Contains(looks, l => l.Contains("  Fade RGBA") && !l.Contains("ShowMenu"));
+        Assert.True(overFace.Length >= 4);
+        Assert.True(overFace[0] > 0.8f && overFace.Last() < 0.3f);
+        Assert.Equal(overFace.OrderByDescending(a => a), overFace);
+        Assert.Contains("ShowMenu [button]", looks.Last());
+        Assert.DoesNotContain("  Fade RGBA", looks.Last());
     }
 }

@@ -87,7 +87,8 @@ public class VisionTests
     {
         App.Settings(AppSettings.BluetoothType, "bluetooth");
         string nod = App.Moving(new[] { 40, 40, 40, 40 }, new[] { 60, 80, 100, 80 });
-        string output = App.Run("MobBobMain", App.ConnectClassic, "click PrevPage", "click PrevPage", "wait 0.1", "camera " + nod, "wait 8");
+        string output = App.Run("MobBobMain", App.ConnectClassic, "click PrevPage", "click PrevPage", "wait 0.1", "camera " + nod, "wait 14");
+        Assert.Contains("VoiceStatus: \n", output);
         Assert.DoesNotContain("says: No speech input", output);
         Assert.Matches("robot: <BN,2>\nsays: (Yes\\. yes!|One hunder percent yes!|Yes sir ree!|Roger, roger\\.)", output);
     }
