@@ -97,6 +97,10 @@ public class VisionPanel : MonoBehaviour
                 found_camera = true;
             }
         }
+        if (!found_camera)
+        {
+            webCamTexture = new WebCamTexture(width, height, 30);
+        }
 
         Debug.Log("width " + webCamTexture.width + " height " + webCamTexture.height + " fps " + webCamTexture.requestedFPS);
         webCamTexture.Play();
@@ -207,7 +211,7 @@ public class VisionPanel : MonoBehaviour
                 }
                 else
                 {
-                    rgbaMat = webcamMat.t();
+                    Core.transpose(webcamMat, rgbaMat);
                 }
             }
             else if (cameraOrientation == 0)

@@ -12,6 +12,11 @@ namespace OpenCVForUnity
             Cv.Cv2.Flip(src.m, dst.m, (Cv.FlipMode)flipCode);
         }
 
+        public static void transpose(Mat src, Mat dst)
+        {
+            Cv.Cv2.Transpose(src.m, dst.m);
+        }
+
         public static void inRange(Mat src, Scalar lowerb, Scalar upperb, Mat dst)
         {
             Cv.Cv2.InRange(src.m, lowerb.s, upperb.s, dst.m);

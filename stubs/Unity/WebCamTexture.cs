@@ -44,6 +44,12 @@ namespace UnityEngine
             frame = Black();
         }
 
+        /// <summary>The default camera.</summary>
+        public WebCamTexture(int requestedWidth, int requestedHeight, int requestedFPS)
+            : this(devices[0].name, requestedWidth, requestedHeight, requestedFPS)
+        {
+        }
+
         /// <summary>True through every engine frame while playing; the frame's image is taken on the first ask.</summary>
         public bool didUpdateThisFrame
         {
