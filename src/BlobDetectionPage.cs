@@ -194,17 +194,14 @@ public class BlobDetectionPage : MenuPage
 		float hueMin = Mathf.Clamp( (hue - 10.0f), MIN_HUE, MAX_HUE);
 		float hueMax = Mathf.Clamp( (hue + 10.0f), MIN_HUE, MAX_HUE);
 
-		double minHue = (double) hueMin;
-		double maxHue = (double) hueMax;
-
 		double minSat = 10.0;
 		double maxSat = 255.0;
 		
 		double minVal = 60.0;
 		double maxVal = 255.0;
 		
-		Scalar hsvMin = new Scalar(minHue, minSat, minVal);
-		Scalar hsvMax = new Scalar(maxHue, maxSat, maxVal);
+		Scalar hsvMin = new Scalar(hueMin, minSat, minVal);
+		Scalar hsvMax = new Scalar(hueMax, maxSat, maxVal);
 		
 		// Converts with BGR order although the frame is RGBA, so the slider hue does not match the
 		// standard RGB hue.
@@ -243,7 +240,7 @@ public class BlobDetectionPage : MenuPage
         for (int i = 0; i < keypoint_count; i++)
         {
             KeyPoint keypoint = keypoint_array[i];
-            float size = (float)keypoint.size;
+            float size = keypoint.size;
 
             // Only the largest keypoint is used; if none is found the blob values stay as they
             // were and only the detection time ages.
@@ -277,7 +274,7 @@ public class BlobDetectionPage : MenuPage
             // 0.0 - ball is same size as the shortest dimension of the vide feed or larger (too close to the feed for us to care).
             // 1.0 - ball is half the height of the shortest dimension of the video feed.
             // 2.0 - ball is so small that we can't detect it.
-            blobSizePercentage = 2.0f * (float)bestSize / squaresize;
+            blobSizePercentage = 2.0f * bestSize / squaresize;
 
             // Figure out where the center of the video feed is
             float vid_center_x = 0.5f * mat_width;
