@@ -108,7 +108,7 @@ public class FaceDetectionPage : MenuPage {
 		// and can be called again later.
 		if (!initDone) {
 			if (!visionPanelRef.InitDone) {
-				Debug.LogWarning(string.Concat(this, " - Activate() - Trying to use VisionPanel before it's finished it's init. Abort Activate."));
+				Debug.LogWarning(this + " - Activate() - Trying to use VisionPanel before it's finished it's init. Abort Activate.");
 				return;
 			}
 			// VisionPanel docs said it defaults to the first webcam it finds, so
