@@ -241,7 +241,7 @@ public class VoiceInteractionPage : MenuPage
 
         // Every Activate adds a handler and every Deactivate removes one, so the two calls must
         // stay paired or frames get processed more than once.
-        visionPanel.ProcessNewFrameEvent += new ProcessNewFrame(ProcessNewFrameHandler);
+        visionPanel.ProcessNewFrameEvent += ProcessNewFrameHandler;
         visionPanel.AttachToLocator(VisionPanelLocator.transform);
         visionPanel.Activate();
 
@@ -261,7 +261,7 @@ public class VoiceInteractionPage : MenuPage
         VisionPanel visionPanel = VisionPanel.GetInstance();
         if (visionPanel != null)
         {
-            visionPanel.ProcessNewFrameEvent -= new ProcessNewFrame(ProcessNewFrameHandler);
+            visionPanel.ProcessNewFrameEvent -= ProcessNewFrameHandler;
             visionPanel.Deactivate();
             visionPanel.DetachFromLocator();
         }
